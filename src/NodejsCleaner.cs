@@ -14,10 +14,10 @@ namespace NodejsCleaner
             List<string> errors = new List<string>();
             foreach (string dir in dirs)
             {
-                // Keeps only outermost folders: a path containing "\node_modules\" lies inside
+                // Keeps only outermost folders: a path containing node_modules between separators lies inside
                 // another match that is deleted itself. Matching "node_modules" at the root path's
                 // own start is not caught.
-                if( Path.GetFileName(dir).ToLower() == "node_modules" && !dir.Contains("\\node_modules\\") )
+                if( Path.GetFileName(dir).ToLower() == "node_modules" && !dir.Contains(Path.DirectorySeparatorChar + "node_modules" + Path.DirectorySeparatorChar) )
                 {
                     try
                     {
