@@ -10,7 +10,7 @@ namespace NodejsCleaner
         {
             // The full list is built before any delete, so nested entries still appear after their
             // parent is gone; the filter below skips them.
-            string[] dirs = Directory.GetDirectories(rootDir,"node_modules", SearchOption.AllDirectories);
+            string[] dirs = Directory.GetDirectories(rootDir,"node_modules", new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0 });
             List<string> errors = new List<string>();
             foreach (string dir in dirs)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using Xunit;
 
 namespace NodejsCleaner
@@ -22,6 +23,20 @@ namespace NodejsCleaner
             Assert.Equal(0, chattr.ExitCode);
         }
 
+        [DllImport("libc")]
+        static extern int capget(int[] header, int[] data);
+        [DllImport("libc")]
+        static extern int capset(int[] header, int[] data);
+
+        // Gives or takes root's right to read any folder (capabilities 1 and 2) in this thread alone.
+        static void ReadAnyFolder(bool allowed)
+        {
+            int[] header = { 0x20080522, 0 }, data = new int[6];
+            capget(header, data);
+            data[0] = allowed ? data[0] | data[1] & 6 : data[0] & ~6;
+            Assert.Equal(0, capset(header, data));
+        }
+
         [Fact]
         public void DeletesOutermostNodeModulesAndKeepsOtherFolders()
         {
@@ -30,8 +45,19 @@ namespace NodejsCleaner
             Directory.CreateDirectory(Path.Combine(root, "lib", "node_modules"));
             Directory.CreateDirectory(Path.Combine(root, "app", "src"));
             File.WriteAllText(Path.Combine(root, "app", "src", "index.js"), "");
+            Directory.CreateDirectory(Path.Combine(root, "private"));
+            File.SetUnixFileMode(Path.Combine(root, "private"), UnixFileMode.None);
 
-            string output = Run(root);
+            ReadAnyFolder(false);
+            string output;
+            try
+            {
+                output = Run(root);
+            }
+            finally
+            {
+                ReadAnyFolder(true);
+            }
 
             Assert.False(Directory.Exists(Path.Combine(root, "app", "node_modules")));
             Assert.False(Directory.Exists(Path.Combine(root, "lib", "node_modules")));
